@@ -16,7 +16,7 @@ public class Wizard:Form
   text.SetBounds(30,90,585,170);text.Font=new Font("Segoe UI",10);
   text.Text=remove?"Your previous Windows screensaver will be restored if this one is still selected.\n\nYour appearance settings, backups and this uninstaller will be kept.":"Pink code rain with glowing trails and a Commodore logo.\n\nInstalls for your Windows account. No administrator rights needed.\nYour previous screensaver settings will be backed up.\nYour existing appearance settings will be kept.\n\nFolder: "+Installer.Root;
   active.SetBounds(30,275,590,30);active.Text="Enable screensaver after 20 seconds of inactivity";active.Checked=true;active.Visible=!remove;
-  next.SetBounds(375,335,120,32);next.Text=remove?"Uninstall":"Install";next.Click+=new EventHandler(Run);
+  next.SetBounds(375,335,120,32);next.Text=remove?"Uninstall":"Install";next.Click+=Run;
   cancel.SetBounds(510,335,110,32);cancel.Text="Cancel";cancel.Click+=delegate{Close();};
   Controls.AddRange(new Control[]{title,text,active,next,cancel});
  }
