@@ -59,7 +59,7 @@ public static void Uninstall()
 public static int SelfTest()
 {
  var temp=Path.Combine(Path.GetTempPath(),"PinkSetupTest-"+Guid.NewGuid().ToString("N"));
- try{var p1=Payload();WriteFiles(temp,p1);File.WriteAllText(Path.Combine(temp,"settings.xml"),"preserve me");WriteFiles(temp,p1);if(File.ReadAllText(Path.Combine(temp,"settings.xml"))!="preserve me")throw new Exception("Settings lost");foreach(var e in p1)if(Convert.ToBase64String(File.ReadAllBytes(Path.Combine(temp,e.Key)))!=Convert.ToBase64String(e.Value))throw new Exception("Payload mismatch");File.WriteAllText(Path.Combine(temp,"result.txt"),"PASS: embedded checksums, staged install, repeated upgrade, appearance preservation. No registry changes.");return 0;}
+ try{var payload=Payload();WriteFiles(temp,payload);File.WriteAllText(Path.Combine(temp,"settings.xml"),"preserve me");WriteFiles(temp,payload);if(File.ReadAllText(Path.Combine(temp,"settings.xml"))!="preserve me")throw new Exception("Settings lost");foreach(var e in payload)if(Convert.ToBase64String(File.ReadAllBytes(Path.Combine(temp,e.Key)))!=Convert.ToBase64String(e.Value))throw new Exception("Payload mismatch");File.WriteAllText(Path.Combine(temp,"result.txt"),"PASS: embedded checksums, staged install, repeated upgrade, appearance preservation. No registry changes.");return 0;}
  catch{return 1;}
 }
 [STAThread]
